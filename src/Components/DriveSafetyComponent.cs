@@ -100,7 +100,7 @@ namespace RobotExporterGH.Components
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
 
-        protected override Bitmap Icon => RobotExporterGH.Components.Icons.Validator;
+        protected override Bitmap Icon => Icons.Validator;
 
         public override Guid ComponentGuid => new Guid("6d4a74b2-fcb5-4e26-a63e-cfb9ebd90bf2");
     }

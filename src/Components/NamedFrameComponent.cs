@@ -176,7 +176,7 @@ namespace RobotExporterGH.Components
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
 
-        protected override Bitmap Icon => RobotExporterGH.Components.Icons.Sensor;
+        protected override Bitmap Icon => Icons.Sensor;
 
         public override Guid ComponentGuid => new Guid("3a206939-d2ae-4de9-ab41-9796615595c8");
     }

@@ -81,7 +81,7 @@ namespace RobotExporterGH.Components
 
         public override GH_Exposure Exposure => GH_Exposure.primary;
 
-        protected override Bitmap Icon => RobotExporterGH.Components.Icons.Assembly;
+        protected override Bitmap Icon => Icons.Assembly;
 
         public override Guid ComponentGuid => new Guid("55d89bbb-3e96-4f75-a5f4-3a9a064ccbd9");
     }

@@ -118,7 +118,7 @@ namespace RobotExporterGH.Components
 
         public override GH_Exposure Exposure => GH_Exposure.primary;
 
-        protected override Bitmap Icon => RobotExporterGH.Components.Icons.Export;
+        protected override Bitmap Icon => Icons.Export;
 
         public override Guid ComponentGuid => new Guid("0c246521-8f50-44ad-b86c-2dd22ce83fa1");
     }

@@ -195,7 +195,7 @@ namespace RobotExporterGH.Components
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
 
-        protected override Bitmap Icon => RobotExporterGH.Components.Icons.Motor;
+        protected override Bitmap Icon => Icons.Motor;
 
         public override Guid ComponentGuid => new Guid("22a8f021-031d-4efd-a5f5-8e38db363f89");
     }

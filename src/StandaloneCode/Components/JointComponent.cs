@@ -5,7 +5,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using RobotExporterGH.Models;
-using RobotExporterGH.UI;
 
 namespace RobotExporterGH.Components
 {
