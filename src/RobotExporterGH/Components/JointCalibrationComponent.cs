@@ -105,6 +105,9 @@ namespace RobotExporterGH.Components
                 Stiffness = joint.Stiffness,
                 Damping = joint.Damping,
                 MaxForce = joint.MaxForce,
+                MaxVelocity = joint.MaxVelocity,
+                Transmission = joint.Transmission,
+                Safety = joint.Safety,
                 CalibrationOffset = joint.CalibrationOffset,
                 HomePosition = joint.HomePosition,
                 JointFriction = joint.JointFriction
