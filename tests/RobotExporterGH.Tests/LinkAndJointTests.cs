@@ -31,12 +31,14 @@ namespace RobotExporterGH.Tests
         public void LinkTakesMassComAndSolidBoxInertiaFromItsMaterialAndPreviewsOnlyWhenSelected()
         {
             var material = new MaterialComponent().Solve();
-            var link = new LinkEnhancedComponent().Set(0, "base").Set(1, Host.Box(0, 0, 0, 0.2, 0.1, 0.05)).Wire(3, material).Solve();
+            // A Mass Override is ignored when a material is given: the mass stays density x volume.
+            var link = new LinkEnhancedComponent().Set(0, "base").Set(1, Host.Box(0, 0, 0, 0.2, 0.1, 0.05)).Wire(3, material).Set(5, 99.0).Solve();
 
             var l = link.Out<RobotLink>(0);
             double m = 0.2 * 0.1 * 0.05 * 2700;
             Assert.Equal(0.001, l.Volume, 9);
             Assert.Equal(m, l.Mass, 6);
+            Assert.False(l.MassIsExplicit);
             Assert.Equal(new[] { 0.1, 0.05, 0.025 }, l.CenterOfMass.Select(v => Math.Round(v, 6)));
             double[] solidBox = { m / 12 * (0.01 + 0.0025), m / 12 * (0.04 + 0.0025), m / 12 * (0.04 + 0.01), 0, 0, 0 };
             Assert.Equal(solidBox.Select(v => Math.Round(v, 7)), l.InertiaFull.Select(v => Math.Round(v, 7)));

@@ -257,7 +257,7 @@ namespace RobotExporterGH.Components
                     CollisionMeshRhino = collisionSourceMesh.DuplicateMesh(),
                     Mass = mass,
                     Volume = volume,
-                    MassIsExplicit = !double.IsNaN(inputMass),
+                    MassIsExplicit = material == null && !double.IsNaN(inputMass),
                     AngularDamping = Math.Max(0.0, itemAngularDamping),
                     // Only emit mesh transform op when useLinkFrame is true and valid.
                     Transform = shouldUseFrame ? RobotLink.PlaneToMatrix(linkFrame) : null,
