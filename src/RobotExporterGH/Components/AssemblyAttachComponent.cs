@@ -355,8 +355,7 @@ namespace RobotExporterGH.Components
             Transform currentTransform = parentTransform;
             if (linkByName.TryGetValue(linkName, out RobotLink link))
             {
-                currentTransform = GetLinkTransform(link) * parentTransform;
-                AddPreviewMesh(link, currentTransform);
+                AddPreviewMesh(link, currentTransform * GetLinkTransform(link));
             }
 
             if (!parentToJoints.TryGetValue(linkName, out List<RobotJoint> jointsFromParent))

@@ -322,8 +322,7 @@ namespace RobotExporterGH.Components
             var current = parentTransform;
             if (linkByName.TryGetValue(linkName, out var link))
             {
-                current = GetLinkTransform(link) * parentTransform;
-                AddPreviewMesh(link, current);
+                AddPreviewMesh(link, current * GetLinkTransform(link));
             }
 
             if (!parentToJoints.TryGetValue(linkName, out var children))

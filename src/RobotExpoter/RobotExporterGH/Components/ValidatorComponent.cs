@@ -565,6 +565,7 @@ namespace RobotExporterGH.Components
             {
                 if (linkTransforms.TryGetValue(animJoint.ParentLink, out var parentTransform))
                 {
+                    if (linkBaseTransforms[animJoint.ParentLink].TryGetInverse(out var worldToLink)) parentTransform = parentTransform * worldToLink;
                     animJoint.TransformedOrigin = parentTransform * animJoint.Origin;
                     var transformedAxis = parentTransform * animJoint.Axis;
                     transformedAxis.Unitize();
@@ -1271,7 +1272,7 @@ namespace RobotExporterGH.Components
                 baseTransform = linkBase;
             }
 
-            var linkTransform = baseTransform * parentTransform;
+            var linkTransform = parentTransform * baseTransform;
             linkTransforms[linkName] = linkTransform;
 
             // Find child joints from this link
@@ -1279,7 +1280,7 @@ namespace RobotExporterGH.Components
             {
                 if (joint.ParentLink.Equals(linkName, StringComparison.OrdinalIgnoreCase))
                 {
-                    var jointTransform = ComputeJointTransform(joint, linkTransform);
+                    var jointTransform = ComputeJointTransform(joint, parentTransform);
                     ComputeForwardKinematics(joint.ChildLink, jointTransform, linkTransforms, linkBaseTransforms, visited);
                 }
             }
