@@ -21,8 +21,6 @@ namespace Rhino.Geometry
         public double SquareLength => X * X + Y * Y + Z * Z;
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
-        public bool IsTiny(double tolerance = 1e-12) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public bool Unitize()
         {
             double l = Length;
@@ -30,7 +28,6 @@ namespace Rhino.Geometry
             X /= l; Y /= l; Z /= l;
             return true;
         }
-        public void Reverse() { X = -X; Y = -Y; Z = -Z; }
         public void Transform(Transform t) { this = t * this; }
         public bool PerpendicularTo(Vector3d v)
         {
@@ -40,18 +37,8 @@ namespace Rhino.Geometry
             else this = new Vector3d(-v.Y, v.X, 0);
             return !IsZero;
         }
-        public int IsParallelTo(Vector3d other, double angleTolerance = Math.PI / 180.0)
-        {
-            double l = Length * other.Length;
-            if (l <= 0) return 0;
-            double c = (this * other) / l;
-            if (c >= Math.Cos(angleTolerance)) return 1;
-            if (c <= -Math.Cos(angleTolerance)) return -1;
-            return 0;
-        }
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
             new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-        public static double Multiply(Vector3d a, Vector3d b) => a * b;
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
             double l = a.Length * b.Length;
@@ -78,13 +65,10 @@ namespace Rhino.Geometry
         public double X, Y, Z;
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Point3d(Point3f p) { X = p.X; Y = p.Y; Z = p.Z; }
-        public Point3d(Vector3d v) { X = v.X; Y = v.Y; Z = v.Z; }
         public static Point3d Origin => new Point3d(0, 0, 0);
         public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public double DistanceTo(Point3d p) => (this - p).Length;
-        public double DistanceToSquared(Point3d p) => (this - p).SquareLength;
         public void Transform(Transform t) { this = t * this; }
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator +(Point3d p, Point3d q) => new Point3d(p.X + q.X, p.Y + q.Y, p.Z + q.Z);
@@ -122,8 +106,6 @@ namespace Rhino.Geometry
         public double Min => Math.Min(T0, T1);
         public double Max => Math.Max(T0, T1);
         public double Length => T1 - T0;
-        public double Mid => 0.5 * (T0 + T1);
-        public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
     }
 
     /// <summary>4x4 row-major matrix acting on column vectors.</summary>
@@ -138,8 +120,6 @@ namespace Rhino.Geometry
 
         public static Transform Identity => new Transform(1.0);
         public static Transform ZeroTransformation => new Transform(0.0);
-        public bool IsValid => true;
-        public bool IsIdentity => this == Identity;
 
         public double this[int row, int column]
         {
@@ -172,15 +152,6 @@ namespace Rhino.Geometry
             return t;
         }
 
-        public static Transform Translation(double x, double y, double z) => Translation(new Vector3d(x, y, z));
-
-        public static Transform Scale(Point3d anchor, double s)
-        {
-            var t = Identity;
-            t.M00 = t.M11 = t.M22 = s;
-            t.M03 = anchor.X * (1 - s); t.M13 = anchor.Y * (1 - s); t.M23 = anchor.Z * (1 - s);
-            return t;
-        }
 
         /// <summary>Rotation by angle (radians) about an axis through a center point (right-hand rule).</summary>
         public static Transform Rotation(double angle, Vector3d axis, Point3d center)
@@ -216,7 +187,6 @@ namespace Rhino.Geometry
         /// <summary>Maps world coordinates in plane "from" onto the same coordinates in plane "to".</summary>
         public static Transform PlaneToPlane(Plane from, Plane to) => ToWorld(to) * FromWorld(from);
 
-        public static Transform ChangeBasis(Plane plane0, Plane plane1) => FromWorld(plane1) * ToWorld(plane0);
 
         private static Transform ToWorld(Plane p)
         {
@@ -273,14 +243,6 @@ namespace Rhino.Geometry
         public override bool Equals(object obj) => obj is Transform t && t == this;
         public override int GetHashCode() => M03.GetHashCode() ^ M13.GetHashCode() ^ M23.GetHashCode();
 
-        public Transform Clone() => this;
-
-        public Transform Transpose()
-        {
-            var r = new Transform();
-            for (int i = 0; i < 16; i++) r[i / 4, i % 4] = this[i % 4, i / 4];
-            return r;
-        }
 
         /// <summary>Gauss-Jordan inverse with partial pivoting.</summary>
         public bool TryGetInverse(out Transform inverse)
@@ -341,13 +303,9 @@ namespace Rhino.Geometry
             YAxis = Vector3d.CrossProduct(ZAxis, XAxis); YAxis.Unitize();
         }
 
-        public Plane(Plane other) { this = other; }
 
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
-        public static Plane WorldYZ => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.YAxis, YAxis = Vector3d.ZAxis, ZAxis = Vector3d.XAxis };
-        public static Plane WorldZX => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.ZAxis, YAxis = Vector3d.XAxis, ZAxis = Vector3d.YAxis };
         public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = Vector3d.Unset, YAxis = Vector3d.Unset, ZAxis = Vector3d.Unset };
-        public Vector3d Normal => ZAxis;
 
         public bool IsValid => Origin.IsValid && XAxis.IsValid && YAxis.IsValid && ZAxis.IsValid
             && Math.Abs(XAxis.Length - 1) < 1e-6 && Math.Abs(YAxis.Length - 1) < 1e-6 && Math.Abs(ZAxis.Length - 1) < 1e-6
@@ -364,9 +322,6 @@ namespace Rhino.Geometry
             return IsValid;
         }
 
-        public bool Rotate(double angle, Vector3d axis) => Transform(Geometry.Transform.Rotation(angle, axis, Origin));
-        public bool Rotate(double angle, Vector3d axis, Point3d center) => Transform(Geometry.Transform.Rotation(angle, axis, center));
-        public bool Translate(Vector3d delta) { Origin += delta; return true; }
         public override string ToString() => $"O({Origin}) Z({ZAxis})";
     }
 
@@ -384,11 +339,9 @@ namespace Rhino.Geometry
             foreach (var p in points) Union(p);
         }
         public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
-        public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
         public Point3d Center => (Min + Max) / 2.0;
         public Vector3d Diagonal => Max - Min;
-        public double Volume => IsValid ? Diagonal.X * Diagonal.Y * Diagonal.Z : 0;
 
         public void Union(Point3d p)
         {
@@ -404,16 +357,7 @@ namespace Rhino.Geometry
             Union(other.Max);
         }
 
-        public static BoundingBox Union(BoundingBox a, BoundingBox b) { a.Union(b); return a; }
 
-        public bool Contains(Point3d p) => IsValid && p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
-
-        public void Inflate(double amount)
-        {
-            if (!IsValid) return;
-            Min -= new Vector3d(amount, amount, amount);
-            Max += new Vector3d(amount, amount, amount);
-        }
 
         public Point3d Corner(bool minX, bool minY, bool minZ) =>
             new Point3d(minX ? Min.X : Max.X, minY ? Min.Y : Max.Y, minZ ? Min.Z : Max.Z);
@@ -437,9 +381,6 @@ namespace Rhino.Geometry
     {
         public Point3d From, To;
         public Line(Point3d from, Point3d to) { From = from; To = to; }
-        public double Length => From.DistanceTo(To);
-        public Vector3d Direction => To - From;
-        public Point3d PointAt(double t) => From + (To - From) * t;
     }
 
     public struct Circle
@@ -447,9 +388,6 @@ namespace Rhino.Geometry
         public Plane Plane;
         public double Radius;
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
-        public Circle(Point3d center, double radius) { Plane = Plane.WorldXY; Plane.Origin = center; Radius = radius; }
-        public Point3d Center => Plane.Origin;
-        public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
     }
 
     public struct Arc
@@ -458,11 +396,6 @@ namespace Rhino.Geometry
         public double Radius;
         public double StartAngle, EndAngle;
         public Arc(Plane plane, double radius, double angleRadians) { Plane = plane; Radius = radius; StartAngle = 0; EndAngle = angleRadians; }
-        public Arc(Circle circle, Interval angleIntervalRadians)
-        {
-            Plane = circle.Plane; Radius = circle.Radius; StartAngle = angleIntervalRadians.T0; EndAngle = angleIntervalRadians.T1;
-        }
-        public bool IsValid => Radius > 0 && Plane.IsValid && EndAngle != StartAngle;
         public Point3d StartPoint => PointAt(StartAngle);
         public Point3d EndPoint => PointAt(EndAngle);
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
@@ -475,7 +408,6 @@ namespace Rhino.Geometry
         public double Height1, Height2;
         public Cylinder(Circle baseCircle, double height) { BaseCircle = baseCircle; Height1 = 0; Height2 = height; }
         public double TotalHeight => Height2 - Height1;
-        public bool IsValid => BaseCircle.Radius > 0 && TotalHeight != 0;
     }
 
     /// <summary>A cone whose base circle lies at Height along the plane normal and whose apex is the plane origin.</summary>
@@ -484,9 +416,6 @@ namespace Rhino.Geometry
         public Plane Plane;
         public double Height, Radius;
         public Cone(Plane plane, double height, double radius) { Plane = plane; Height = height; Radius = radius; }
-        public Point3d ApexPoint => Plane.Origin;
-        public Point3d BasePoint => Plane.Origin + Plane.ZAxis * Height;
-        public bool IsValid => Plane.IsValid && Height != 0 && Radius > 0;
     }
 
     public struct Box
@@ -499,8 +428,5 @@ namespace Rhino.Geometry
             Plane = Plane.WorldXY;
             X = new Interval(bbox.Min.X, bbox.Max.X); Y = new Interval(bbox.Min.Y, bbox.Max.Y); Z = new Interval(bbox.Min.Z, bbox.Max.Z);
         }
-        public bool IsValid => Plane.IsValid && X.Length != 0 && Y.Length != 0 && Z.Length != 0;
-        public Point3d Center => Plane.PointAt(X.Mid, Y.Mid, Z.Mid);
-        public double Volume => Math.Abs(X.Length * Y.Length * Z.Length);
     }
 }

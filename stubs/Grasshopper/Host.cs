@@ -12,7 +12,6 @@ namespace Grasshopper.Kernel.Types
     public interface IGH_Goo
     {
         bool IsValid { get; }
-        object ScriptVariable();
     }
 
     public abstract class GH_Goo<T> : IGH_Goo
@@ -21,7 +20,6 @@ namespace Grasshopper.Kernel.Types
         protected GH_Goo(T value) { Value = value; }
         public virtual T Value { get; set; }
         public virtual bool IsValid => Value != null;
-        public virtual object ScriptVariable() => Value;
         public override string ToString() => Value?.ToString() ?? "Null";
     }
 
@@ -45,18 +43,12 @@ namespace GH_IO.Serialization
     public interface GH_IWriter
     {
         void SetString(string itemName, string itemValue);
-        void SetInt32(string itemName, int itemValue);
-        void SetDouble(string itemName, double itemValue);
-        void SetBoolean(string itemName, bool itemValue);
     }
 
     public interface GH_IReader
     {
         bool ItemExists(string itemName);
         string GetString(string itemName);
-        int GetInt32(string itemName);
-        double GetDouble(string itemName);
-        bool GetBoolean(string itemName);
     }
 
     /// <summary>Host entry: an in-memory archive chunk that a component writes to and reads from.</summary>
@@ -65,14 +57,8 @@ namespace GH_IO.Serialization
         private readonly Dictionary<string, object> _items = new Dictionary<string, object>();
 
         public void SetString(string itemName, string itemValue) => _items[itemName] = itemValue;
-        public void SetInt32(string itemName, int itemValue) => _items[itemName] = itemValue;
-        public void SetDouble(string itemName, double itemValue) => _items[itemName] = itemValue;
-        public void SetBoolean(string itemName, bool itemValue) => _items[itemName] = itemValue;
         public bool ItemExists(string itemName) => _items.ContainsKey(itemName);
         public string GetString(string itemName) => (string)Get(itemName);
-        public int GetInt32(string itemName) => (int)Get(itemName);
-        public double GetDouble(string itemName) => (double)Get(itemName);
-        public bool GetBoolean(string itemName) => (bool)Get(itemName);
 
         private object Get(string itemName)
         {
@@ -92,10 +78,9 @@ namespace Grasshopper.Kernel
         IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document);
     }
 
-    /// <summary>The canvas: the objects placed on it.</summary>
+    /// <summary>The canvas.</summary>
     public class GH_Document
     {
-        public List<IGH_DocumentObject> Objects { get; } = new List<IGH_DocumentObject>();
     }
 
     public static class GH_UpgradeUtil
@@ -141,8 +126,6 @@ namespace Rhino.Display
 
     public class DisplayMaterial
     {
-        public DisplayMaterial() { }
-        public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
         public DisplayMaterial(Color diffuse, double transparency) { Diffuse = diffuse; Transparency = transparency; }
         public Color Diffuse { get; set; }
         public double Transparency { get; set; }
@@ -163,7 +146,6 @@ namespace Rhino.Display
         public void DrawMeshWires(Mesh mesh, Color color) => WireMeshes.Add(mesh);
         public void DrawMeshWires(Mesh mesh, Color color, int thickness) => WireMeshes.Add(mesh);
         public void DrawLine(Point3d from, Point3d to, Color color, int thickness) => Lines.Add(new Line(from, to));
-        public void DrawLine(Line line, Color color, int thickness) => Lines.Add(line);
         public void DrawArrow(Line line, Color color) => Lines.Add(line);
         public void DrawPoint(Point3d point, PointStyle style, int radius, Color color) => Points.Add(point);
         public void Draw2dText(string text, Color color, Point3d worldPosition, bool middle, int height) => Texts.Add(text);

@@ -23,13 +23,7 @@ namespace Grasshopper.Kernel
     {
         hidden = -1,
         primary = 2,
-        secondary = 4,
-        tertiary = 8,
-        quarternary = 16,
-        quinary = 32,
-        senary = 64,
-        septenary = 128,
-        obscure = 65536
+        secondary = 4
     }
 
     public abstract class GH_AssemblyInfo
@@ -297,8 +291,6 @@ namespace Grasshopper.Kernel
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
             _messages.Where(m => m.Level == level).Select(m => m.Text).ToList();
 
-        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
-            _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Level);
 
         public void ClearRuntimeMessages() => _messages.Clear();
 
@@ -338,7 +330,6 @@ namespace Grasshopper.Kernel
             internal GH_ParamManager(List<IGH_Param> list) { _params = list; }
 
             public IGH_Param this[int index] => _params[index];
-            public int ParamCount => _params.Count;
 
             private int Add(string kind, string name, string nickname, string description, GH_ParamAccess access, object[] defaults)
             {
@@ -353,18 +344,14 @@ namespace Grasshopper.Kernel
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue) => Add("Text", name, nickname, description, access, new object[] { defaultValue });
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Number", name, nickname, description, access, null);
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double defaultValue) => Add("Number", name, nickname, description, access, new object[] { defaultValue });
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Integer", name, nickname, description, access, null);
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int defaultValue) => Add("Integer", name, nickname, description, access, new object[] { defaultValue });
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Boolean", name, nickname, description, access, null);
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool defaultValue) => Add("Boolean", name, nickname, description, access, new object[] { defaultValue });
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Plane", name, nickname, description, access, null);
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane defaultValue) => Add("Plane", name, nickname, description, access, new object[] { defaultValue });
             public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Mesh", name, nickname, description, access, null);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Colour", name, nickname, description, access, null);
             public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Vector", name, nickname, description, access, null);
-            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d defaultValue) => Add("Vector", name, nickname, description, access, new object[] { defaultValue });
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, description, access, null);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d defaultValue) => Add("Point", name, nickname, description, access, new object[] { defaultValue });
         }
     }
 }

@@ -21,16 +21,12 @@ namespace Rhino.Geometry
     {
         public int Add(double x, double y, double z) { base.Add(new Point3f((float)x, (float)y, (float)z)); return Count - 1; }
         public int Add(Point3d p) => Add(p.X, p.Y, p.Z);
-        public Point3d[] ToPoint3dArray() => this.Select(p => new Point3d(p)).ToArray();
     }
 
     public class MeshFaceList : List<MeshFace>
     {
         public int AddFace(int a, int b, int c) { Add(new MeshFace(a, b, c)); return Count - 1; }
         public int AddFace(int a, int b, int c, int d) { Add(new MeshFace(a, b, c, d)); return Count - 1; }
-        public int AddFace(MeshFace face) { Add(face); return Count - 1; }
-        public int TriangleCount => this.Count(f => f.IsTriangle);
-        public int QuadCount => this.Count(f => f.IsQuad);
     }
 
     public class MeshVertexNormalList : List<Vector3d>
@@ -143,7 +139,6 @@ namespace Rhino.Geometry
 
         public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Vertices.Select(v => (Point3d)v));
 
-        public BoundingBox GetBoundingBox(Transform xform) => new BoundingBox(Vertices.Select(v => xform * (Point3d)v));
 
         /// <summary>Removes vertices that no face uses.</summary>
         public bool Compact()
