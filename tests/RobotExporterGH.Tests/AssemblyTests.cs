@@ -8,9 +8,6 @@ namespace RobotExporterGH.Tests
 {
     public class AssemblyTests
     {
-        private static void Near(Point3d expected, Point3d actual) =>
-            Assert.True(expected.DistanceTo(actual) < 1e-6, $"expected {expected}, got {actual}");
-
         [Fact]
         public void AssemblyMergesItsInputsWarnsOnRobotTypeAndPreviewsThePose()
         {
@@ -42,10 +39,10 @@ namespace RobotExporterGH.Tests
             posed.Attributes.Selected = true;
             var meshes = posed.Preview().ShadedMeshes;
             Assert.Equal(2, meshes.Count);
-            Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
+            Host.Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
             var s = System.Math.Sin(System.Math.PI / 6);
             var c = System.Math.Cos(System.Math.PI / 6);
-            Near(new Point3d(0.2 * s, 0, 0.1 + 0.2 * c), meshes[1].GetBoundingBox(true).Center);
+            Host.Near(new Point3d(0.2 * s, 0, 0.1 + 0.2 * c), meshes[1].GetBoundingBox(true).Center);
         }
 
         [Fact]
@@ -97,11 +94,11 @@ namespace RobotExporterGH.Tests
             var armCentre = new Point3d(0.2 * s, 0, 0.1 + 0.2 * c);
             foreach (var meshes in new[] { arm.Assembly.Preview().ShadedMeshes, attach.Preview().ShadedMeshes, validator.Out(3).Cast<Mesh>().ToList() })
             {
-                Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
-                Near(armCentre, meshes[1].GetBoundingBox(true).Center);
+                Host.Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
+                Host.Near(armCentre, meshes[1].GetBoundingBox(true).Center);
             }
-            Near(new Point3d(0.41 * s, 0, 0.1 + 0.41 * c), attach.Preview().ShadedMeshes[2].GetBoundingBox(true).Center);
-            Near(new Point3d(0, 0, 0.1), validator.Preview().Points[0]);
+            Host.Near(new Point3d(0.41 * s, 0, 0.1 + 0.41 * c), attach.Preview().ShadedMeshes[2].GetBoundingBox(true).Center);
+            Host.Near(new Point3d(0, 0, 0.1), validator.Preview().Points[0]);
         }
     }
 }

@@ -78,6 +78,9 @@ namespace RobotExporterGH.Tests
             return display;
         }
 
+        public static void Near(Point3d expected, Point3d actual) =>
+            Xunit.Assert.True(expected.DistanceTo(actual) < 1e-6, $"expected {expected}, got {actual}");
+
         public static Mesh Box(double x0, double y0, double z0, double x1, double y1, double z1) =>
             Mesh.CreateFromBox(new Box(new BoundingBox(x0, y0, z0, x1, y1, z1)), 1, 1, 1);
     }

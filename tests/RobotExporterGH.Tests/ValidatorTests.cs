@@ -11,9 +11,6 @@ namespace RobotExporterGH.Tests
 {
     public class ValidatorTests
     {
-        private static void Near(Point3d expected, Point3d actual) =>
-            Assert.True(expected.DistanceTo(actual) < 1e-6, $"expected {expected}, got {actual}");
-
         [Fact]
         public void ValidArmAnimatesThroughItsLimitsAndWarnsOnMillimetres()
         {
@@ -41,8 +38,8 @@ namespace RobotExporterGH.Tests
             validator.Solve();
             Assert.StartsWith("shoulder: 90.00 deg", validator.Out<string>(2));
             var meshes = validator.Out(3).Cast<Mesh>().ToList();
-            Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
-            Near(new Point3d(0.2, 0, 0.1), meshes[1].GetBoundingBox(true).Center);
+            Host.Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
+            Host.Near(new Point3d(0.2, 0, 0.1), meshes[1].GetBoundingBox(true).Center);
             Assert.Equal(meshes, validator.Preview().ShadedMeshes);
         }
 

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Types;
 using Newtonsoft.Json;
-using Rhino;
 using RobotExporterGH.Models;
 
 namespace RobotExporterGH.Components
