@@ -22,6 +22,8 @@ import struct
 import sys
 import xml.etree.ElementTree as ET
 
+import robot_usd_exporter  # lives next to this script
+
 METERS_PER_UNIT = {"m": 1.0, "mm": 0.001, "cm": 0.01, "in": 0.0254, "ft": 0.3048}
 
 
@@ -81,13 +83,6 @@ def write_stl(path, mesh, scale):
     return len(tris)
 
 
-def bounding_box(mesh):
-    vertices = mesh.get("vertices") or [[0.0, 0.0, 0.0]]
-    lo = [min(v[i] for v in vertices) for i in range(3)]
-    hi = [max(v[i] for v in vertices) for i in range(3)]
-    return lo, hi
-
-
 def add_origin(parent, xyz, rpy_values=None):
     origin = ET.SubElement(parent, "origin", xyz=fmt(xyz))
     origin.set("rpy", fmt(rpy_values or [0.0, 0.0, 0.0]))
@@ -105,21 +100,16 @@ def add_inertial(link_el, link, frame_origin, scale):
     mass = float(link.get("mass", 1.0)) * (scale ** 3 if from_volume else 1.0)
 
     origin, rotation = mesh_frame(link)
-    collision = link.get("collision_mesh") or {}
-    lo, hi = bounding_box(collision)
-    com = link.get("center_of_mass") or [(lo[i] + hi[i]) / 2.0 for i in range(3)]
+    box_centre, box_diagonal = robot_usd_exporter.box_inertia(mass, link.get("collision_mesh") or {})
+    com = link.get("center_of_mass") or box_centre
     com_world = [origin[i] + rotate(rotation, com)[i] for i in range(3)]
 
     full, diagonal = link.get("inertia_full"), link.get("diagonal_inertia")
     if full:
         ixx, iyy, izz, ixy, ixz, iyz = [x * scale ** (5 if from_volume else 2) for x in full]
-    elif diagonal:
-        ixx, iyy, izz = [x * scale ** 2 for x in diagonal]
-        ixy = ixz = iyz = 0.0
     else:
-        # No mesh inertia (open mesh): a solid box the size of the collision mesh's bounds.
-        a, b, c = [(hi[i] - lo[i]) * scale for i in range(3)]
-        ixx, iyy, izz = mass * (b * b + c * c) / 12.0, mass * (a * a + c * c) / 12.0, mass * (a * a + b * b) / 12.0
+        # Typed diagonal inertia, else (open mesh) a solid box the size of the collision mesh's bounds.
+        ixx, iyy, izz = [x * scale ** 2 for x in (diagonal or box_diagonal)]
         ixy = ixz = iyz = 0.0
 
     inertial = ET.SubElement(link_el, "inertial")
@@ -158,8 +148,9 @@ def add_link(robot, link, frame_origin, scale, meshes_dir, urdf_dir):
 def add_joint(robot, joint, link_names, frames, scale, mimic):
     kind = joint.get("joint_type", "fixed")
     has_limits = "lower_limit" in joint and "upper_limit" in joint
-    if kind == "revolute" and not has_limits:
-        kind = "continuous"
+    unbounded = has_limits and min(abs(joint["lower_limit"]), abs(joint["upper_limit"])) >= robot_usd_exporter.UNBOUNDED_LIMIT
+    if kind == "revolute" and (not has_limits or unbounded):
+        kind, has_limits = "continuous", False
     name = joint.get("export_name") or joint["name"]
     parent, child = joint["parent"].lower(), joint["child"].lower()
 
@@ -186,7 +177,9 @@ def add_joint(robot, joint, link_names, frames, scale, mimic):
         limit.set("lower", fmt([lower]))
         limit.set("upper", fmt([upper]))
     limit.set("effort", fmt([joint.get("max_force") or 0.0]))
-    limit.set("velocity", fmt([joint.get("max_velocity") or 0.0]))
+    velocity = robot_usd_exporter.DEFAULT_MAX_VELOCITY["prismatic" if kind == "prismatic" else "revolute"]
+    velocity = velocity if kind == "prismatic" else math.radians(velocity)  # deg/s -> rad/s
+    limit.set("velocity", fmt([joint.get("max_velocity") or velocity]))
 
     ET.SubElement(joint_el, "dynamics", damping=fmt([joint.get("damping") or 0.0]),
                   friction=fmt([joint.get("joint_friction") or 0.0]))

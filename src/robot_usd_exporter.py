@@ -32,6 +32,7 @@ APPROXIMATIONS = {
 }
 
 DEFAULT_MAX_VELOCITY = {"revolute": 100.0, "prismatic": 1.0}  # deg/s, m/s
+UNBOUNDED_LIMIT = 1e6  # joint limits this large (deg or m) stand for no limit
 DRAG_DAMPING = 0.05  # inert drag drive on passive joints without a damping value
 IDENTITY = [[1.0, 0.0, 0.0, 0.0], [0.0, 1.0, 0.0, 0.0], [0.0, 0.0, 1.0, 0.0], [0.0, 0.0, 0.0, 1.0]]
 
@@ -218,6 +219,16 @@ def write_mesh(usda, name, mesh, scale, schemas=(), extra=()):
     usda.end()
 
 
+def box_inertia(mass, mesh):
+    """Centre and diagonal inertia of a solid box of this mass filling the mesh's bounds (mesh units)."""
+    points = mesh.get("vertices") or [[0.0, 0.0, 0.0]]
+    low = [min(p[i] for p in points) for i in range(3)]
+    high = [max(p[i] for p in points) for i in range(3)]
+    a, b, c = [high[i] - low[i] for i in range(3)]
+    centre = [(low[i] + high[i]) / 2.0 for i in range(3)]
+    return centre, [mass * (b * b + c * c) / 12.0, mass * (a * a + c * c) / 12.0, mass * (a * a + b * b) / 12.0]
+
+
 def write_mass(usda, link, scale):
     mass = float(link.get("mass") or 0.0)
     # A mass computed from density * volume saw the volume in document units.
@@ -226,9 +237,12 @@ def write_mass(usda, link, scale):
     if mass > 0:
         usda.add("float physics:mass = %s" % num(mass * mass_scale))
     com = link.get("center_of_mass")
+    full, diagonal = link.get("inertia_full"), link.get("diagonal_inertia")
+    if not full and not diagonal:  # no mesh inertia (open mesh): a solid box filling the collision mesh's bounds
+        box_centre, diagonal = box_inertia(mass * mass_scale, link.get("collision_mesh") or {})
+        com = com or box_centre
     if com:
         usda.add("point3f physics:centerOfMass = %s" % tup(c * scale for c in com))
-    full, diagonal = link.get("inertia_full"), link.get("diagonal_inertia")
     if full and len(full) == 6:
         ixx, iyy, izz, ixy, ixz, iyz = [c * mass_scale * scale * scale for c in full]
         moments, axes = principal_inertia([[ixx, ixy, ixz], [ixy, iyy, iyz], [ixz, iyz, izz]])
@@ -347,7 +361,7 @@ def write_joint(usda, ctx, joint):
     if "lower_limit" in joint and "upper_limit" in joint:
         for key in ("lower", "upper"):
             value = joint[key + "_limit"] + offset
-            usda.add("float physics:%sLimit = %s" % (key, num(value if abs(value) < 1e6 else math.copysign(math.inf, value))))
+            usda.add("float physics:%sLimit = %s" % (key, num(value if abs(value) < UNBOUNDED_LIMIT else math.copysign(math.inf, value))))
 
     # Revolute drive gains are per radian in the plug-in, per degree in USD.
     gain = math.pi / 180 if angular else 1.0

@@ -24,7 +24,7 @@ namespace RobotExporterGH.Upgrades
             return GH_UpgradeUtil.SwapComponents(
                 oldComp,
                 UpgradeTo,
-                preserveLayout: true);
+                migrateParameters: true);
         }
     }
 

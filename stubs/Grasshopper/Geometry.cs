@@ -11,14 +11,12 @@ namespace Rhino.Geometry
     {
         public double X, Y, Z;
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Vector3d(Point3d p) { X = p.X; Y = p.Y; Z = p.Z; }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public static Vector3d Zero => new Vector3d(0, 0, 0);
         public static Vector3d Unset => new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public double SquareLength => X * X + Y * Y + Z * Z;
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
         public bool Unitize()
@@ -39,12 +37,6 @@ namespace Rhino.Geometry
         }
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
             new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-        public static double VectorAngle(Vector3d a, Vector3d b)
-        {
-            double l = a.Length * b.Length;
-            if (l <= 0) return RhinoMath.UnsetValue;
-            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, (a * b) / l)));
-        }
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
@@ -105,7 +97,6 @@ namespace Rhino.Geometry
         public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
         public double Min => Math.Min(T0, T1);
         public double Max => Math.Max(T0, T1);
-        public double Length => T1 - T0;
     }
 
     /// <summary>4x4 row-major matrix acting on column vectors.</summary>
@@ -168,20 +159,6 @@ namespace Rhino.Geometry
             t.M13 = center.Y - (t.M10 * center.X + t.M11 * center.Y + t.M12 * center.Z);
             t.M23 = center.Z - (t.M20 * center.X + t.M21 * center.Y + t.M22 * center.Z);
             return t;
-        }
-
-        /// <summary>Rotation taking direction start onto direction end about center.</summary>
-        public static Transform Rotation(Vector3d start, Vector3d end, Point3d center)
-        {
-            var axis = Vector3d.CrossProduct(start, end);
-            double angle = Vector3d.VectorAngle(start, end);
-            if (axis.Length < 1e-12)
-            {
-                if (start * end >= 0) return Identity;
-                axis.PerpendicularTo(start);
-                angle = Math.PI;
-            }
-            return Rotation(angle, axis, center);
         }
 
         /// <summary>Maps world coordinates in plane "from" onto the same coordinates in plane "to".</summary>
@@ -356,25 +333,6 @@ namespace Rhino.Geometry
             Union(other.Min);
             Union(other.Max);
         }
-
-
-
-        public Point3d Corner(bool minX, bool minY, bool minZ) =>
-            new Point3d(minX ? Min.X : Max.X, minY ? Min.Y : Max.Y, minZ ? Min.Z : Max.Z);
-
-        public Point3d[] GetCorners()
-        {
-            var corners = new Point3d[8];
-            for (int i = 0; i < 8; i++) corners[i] = Corner((i & 1) == 0, (i & 2) == 0, (i & 4) == 0);
-            return corners;
-        }
-
-        public bool Transform(Transform t)
-        {
-            if (!IsValid) return false;
-            this = new BoundingBox(GetCorners().Select(c => t * c));
-            return true;
-        }
     }
 
     public struct Line
@@ -407,7 +365,6 @@ namespace Rhino.Geometry
         public Circle BaseCircle;
         public double Height1, Height2;
         public Cylinder(Circle baseCircle, double height) { BaseCircle = baseCircle; Height1 = 0; Height2 = height; }
-        public double TotalHeight => Height2 - Height1;
     }
 
     /// <summary>A cone whose base circle lies at Height along the plane normal and whose apex is the plane origin.</summary>

@@ -86,10 +86,10 @@ namespace Grasshopper.Kernel
     public static class GH_UpgradeUtil
     {
         /// <summary>
-        /// Creates the component whose ComponentGuid is newComponentId (found among the loaded types) and carries
-        /// the old component's inputs (wires and typed-in values) over by position.
+        /// Creates the component whose ComponentGuid is newComponentId (found among the loaded types) and, with
+        /// migrateParameters, carries the old component's inputs (wires and typed-in values) over by position.
         /// </summary>
-        public static IGH_Component SwapComponents(IGH_Component component, Guid newComponentId, bool preserveLayout = false)
+        public static IGH_Component SwapComponents(IGH_Component component, Guid newComponentId, bool migrateParameters)
         {
             var type = AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
@@ -97,9 +97,9 @@ namespace Grasshopper.Kernel
                 .FirstOrDefault(t => ((IGH_Component)Activator.CreateInstance(t)).ComponentGuid == newComponentId);
             if (type == null) return null;
             var replacement = (IGH_Component)Activator.CreateInstance(type);
-            for (int i = 0; i < Math.Min(component.InputParams.Count, replacement.InputParams.Count); i++)
+            for (int i = 0; migrateParameters && i < Math.Min(component.Params.Input.Count, replacement.Params.Input.Count); i++)
             {
-                IGH_Param from = component.InputParams[i], to = replacement.InputParams[i];
+                IGH_Param from = component.Params.Input[i], to = replacement.Params.Input[i];
                 to.Sources.AddRange(from.Sources);
                 to.PersistentData.AddRange(from.PersistentData);
             }
@@ -126,9 +126,7 @@ namespace Rhino.Display
 
     public class DisplayMaterial
     {
-        public DisplayMaterial(Color diffuse, double transparency) { Diffuse = diffuse; Transparency = transparency; }
-        public Color Diffuse { get; set; }
-        public double Transparency { get; set; }
+        public DisplayMaterial(Color diffuse, double transparency) { }
     }
 
     /// <summary>The viewport: records what it is asked to draw so a preview can be read back.</summary>

@@ -46,7 +46,7 @@ namespace Grasshopper.Kernel
 
     public interface IGH_Component : IGH_DocumentObject
     {
-        List<IGH_Param> InputParams { get; }
+        GH_ComponentParamServer Params { get; }
     }
 
     public class GH_Attributes
@@ -59,7 +59,6 @@ namespace Grasshopper.Kernel
     {
         string Name { get; }
         string NickName { get; }
-        GH_ParamAccess Access { get; }
         bool Optional { get; set; }
         List<IGH_Param> Sources { get; }
         int SourceCount { get; }
@@ -72,7 +71,7 @@ namespace Grasshopper.Kernel
     {
         public GH_Param(string kind, string name, string nickName, string description, GH_ParamAccess access)
         {
-            Kind = kind; Name = name; NickName = nickName; Description = description; Access = access;
+            Kind = kind; Name = name; NickName = nickName; Description = description;
         }
 
         /// <summary>Generic, Text, Number, Integer, Boolean, Plane, Mesh, Colour, Vector or Point.</summary>
@@ -80,7 +79,6 @@ namespace Grasshopper.Kernel
         public string Name { get; }
         public string NickName { get; }
         public string Description { get; }
-        public GH_ParamAccess Access { get; }
         public bool Optional { get; set; }
         public List<IGH_Param> Sources { get; } = new List<IGH_Param>();
         public int SourceCount => Sources.Count;
@@ -271,7 +269,6 @@ namespace Grasshopper.Kernel
         }
 
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
-        public List<IGH_Param> InputParams => Params.Input;
         public string Message { get; set; }
         public virtual BoundingBox ClippingBox => BoundingBox.Empty;
 

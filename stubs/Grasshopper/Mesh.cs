@@ -116,16 +116,6 @@ namespace Rhino.Geometry
             return m;
         }
 
-        public void Append(Mesh other)
-        {
-            if (other == null) return;
-            int offset = Vertices.Count;
-            Vertices.AddRange(other.Vertices);
-            foreach (var f in other.Faces) Faces.Add(new MeshFace(f.A + offset, f.B + offset, f.C + offset, f.D + offset));
-            if (VertexColors.Count == offset && other.VertexColors.Count == other.Vertices.Count) VertexColors.AddRange(other.VertexColors);
-            Normals.Clear();
-        }
-
         public bool Transform(Transform xform)
         {
             for (int i = 0; i < Vertices.Count; i++)
@@ -253,7 +243,7 @@ namespace Rhino.Geometry
 
         public static VolumeMassProperties Compute(Mesh mesh)
         {
-            if (mesh == null || !mesh.IsValid) return null;
+            if (mesh == null || !mesh.IsValid || !mesh.IsClosed) return null;
             double v = 0, sx = 0, sy = 0, sz = 0, xx = 0, yy = 0, zz = 0, xy = 0, yz = 0, zx = 0;
             foreach (var t in mesh.Triangles())
             {

@@ -58,8 +58,12 @@ namespace RobotExporterGH.Tests
         {
             RhinoDoc.ActiveDoc = new RhinoDoc { ModelUnitSystem = UnitSystem.Millimeters };
             var (assembly, _) = Chain(2, 100);
+            // A 1 kg tray on an open mesh (its top removed): 200 x 200 x 60 mm at x 300..500.
+            var tray = Host.Box(300, 0, 0, 500, 200, 60);
+            tray.Faces.RemoveAt(0);
+            assembly.Params.Input[1].PersistentData.Add(new LinkEnhancedComponent().Set(0, "tray").Set(1, tray).Solve().Out(0)[0]);
 
-            var export = Export(new AssemblyExportComponent(), assembly);
+            var export = Export(new AssemblyExportComponent(), assembly.Solve());
 
             Assert.True(export.Out<bool>(0), export.Out<string>(1));
             string dir = Path.Combine(_folder, "Arm");
@@ -77,19 +81,31 @@ namespace RobotExporterGH.Tests
             Assert.Contains("drive:angular:physics:maxForce", usda);
             // The joint at z = 100 mm sits 0.1 m up the stage.
             Assert.Contains("point3f physics:localPos0 = (0, 0, 0.1)", usda);
+            // The tray has no mesh inertia: a solid box of its bounds stands in.
+            string trayPrim = usda.Substring(usda.IndexOf("def Xform \"tray\""));
+            Assert.Contains("point3f physics:centerOfMass = (0.4, 0.1, 0.03)", trayPrim);
+            Assert.Contains("float3 physics:diagonalInertia = (0.00363333333, 0.00363333333, 0.00666666667)", trayPrim);
         }
 
         [Fact]
         public void UrdfExportWritesLinksJointsInRadiansMimicAndStlMeshes()
         {
-            var (assembly, _) = Chain(3, 0.1, withMimic: true);
+            var (assembly, joints) = Chain(3, 0.1, withMimic: true);
+            // A wheel on link2, on the continuous preset and without a motor.
+            var spin = new JointTypeComponent();
+            spin.ClickMenu("continuous - Continuous rotation (wheel, spinner) - passive damped");
+            var wheel = new LinkEnhancedComponent().Set(0, "wheel").Set(1, Host.Box(-0.05, -0.05, 0.3, 0.05, 0.05, 0.35)).Solve();
+            var axle = new JointComponent().Set(0, "axle").Set(1, joints.Out(1)[1]).Wire(2, wheel).Wire(3, spin)
+                .Set(4, new Plane(new Point3d(0, 0, 0.3), Vector3d.ZAxis)).Solve();
+            assembly.Params.Input[1].PersistentData.Add(wheel.Out(0)[0]);
+            assembly.Wire(2, axle).Solve();
 
             var export = Export(new AssemblyExportUrdfComponent(), assembly);
 
             Assert.True(export.Out<bool>(0), export.Out<string>(1));
             string dir = Path.Combine(_folder, "Arm");
             var robot = XDocument.Load(Path.Combine(dir, "Arm.urdf")).Root;
-            Assert.Equal(new[] { "link0", "link1", "link2" }, robot.Elements("link").Select(l => (string)l.Attribute("name")));
+            Assert.Equal(new[] { "link0", "link1", "link2", "wheel" }, robot.Elements("link").Select(l => (string)l.Attribute("name")));
             var joint2 = robot.Elements("joint").Single(j => (string)j.Attribute("name") == "joint2");
             Assert.Equal("revolute", (string)joint2.Attribute("type"));
             Assert.Equal("link1", (string)joint2.Element("parent").Attribute("link"));
@@ -97,6 +113,10 @@ namespace RobotExporterGH.Tests
             Assert.Equal(Math.PI / 2, (double)joint2.Element("limit").Attribute("upper"), 6);
             // Parent frame sits at joint1 (z = 0.1), so joint2 (z = 0.2) is 0.1 above it.
             Assert.Equal("0 0 0.1", (string)joint2.Element("origin").Attribute("xyz"));
+            var wheelAxle = robot.Elements("joint").Single(j => (string)j.Attribute("name") == "axle");
+            Assert.Equal("continuous", (string)wheelAxle.Attribute("type"));
+            Assert.Null(wheelAxle.Element("limit").Attribute("lower"));
+            Assert.Equal(1.745329, (double)wheelAxle.Element("limit").Attribute("velocity"), 6);
             var mimic = joint2.Element("mimic");
             Assert.Equal("joint1", (string)mimic.Attribute("joint"));
             Assert.Equal(-2.0, (double)mimic.Attribute("multiplier"), 6);

@@ -283,6 +283,8 @@ namespace RobotExporterGH.Tests
             Assert.Equal(2, links.Out(0).Count);
             Assert.Equal(new[] { "Open mesh - volume is approximate", "Very small volume - check mesh units (should be meters)" }, links.Warnings());
             Assert.Equal(0.0005, links.Out<RobotLink>(0).Volume, 9);
+            Assert.Null(links.Out<RobotLink>(0).InertiaFull);
+            Assert.Contains("Inertia: bbox fallback (mesh open or VMP unavailable)", links.Out<string>(1));
 
             // A dynamics override with nothing to override passes the link through.
             var dynamics = new LinkDynamicsOverrideComponent().Wire(0, links).Solve();

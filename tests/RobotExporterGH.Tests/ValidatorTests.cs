@@ -62,6 +62,11 @@ namespace RobotExporterGH.Tests
 
             Assert.Contains("Joint 'shoulder' references non-existent child link 'arm_link'", Errors(new GH_Component[] { arm.Base }, new GH_Component[] { arm.Joint }));
             Assert.Contains("Expected exactly one root link, found 2: base_link, extra", Errors(new GH_Component[] { arm.Base, arm.Link, extra }, new GH_Component[] { arm.Joint }));
+            var wrist = new JointComponent().Set(0, "wrist").Wire(1, arm.Link).Wire(2, extra).Wire(3, arm.JointType)
+                .Set(4, Plane.WorldXY).Solve();
+            var gap = Errors(new GH_Component[] { arm.Base, extra }, new GH_Component[] { arm.Joint, wrist });
+            Assert.Contains("Joint 'shoulder' references non-existent child link 'arm_link'", gap);
+            Assert.Contains("Joint 'wrist' references non-existent parent link 'arm_link'", gap);
             Assert.Contains("Cycle detected in parent-child joint graph", Errors(new GH_Component[] { arm.Base, arm.Link }, new GH_Component[] { arm.Joint, back }));
             var duplicates = Errors(new GH_Component[] { arm.Base, arm.Link, arm.Base }, new GH_Component[] { arm.Joint, arm.Joint });
             Assert.Contains("Duplicate link name: 'base_link'", duplicates);

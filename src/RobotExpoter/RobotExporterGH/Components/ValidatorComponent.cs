@@ -565,7 +565,10 @@ namespace RobotExporterGH.Components
             {
                 if (linkTransforms.TryGetValue(animJoint.ParentLink, out var parentTransform))
                 {
-                    if (linkBaseTransforms[animJoint.ParentLink].TryGetInverse(out var worldToLink)) parentTransform = parentTransform * worldToLink;
+                    if (linkBaseTransforms.TryGetValue(animJoint.ParentLink, out var parentBase) && parentBase.TryGetInverse(out var worldToLink))
+                    {
+                        parentTransform = parentTransform * worldToLink;
+                    }
                     animJoint.TransformedOrigin = parentTransform * animJoint.Origin;
                     var transformedAxis = parentTransform * animJoint.Axis;
                     transformedAxis.Unitize();
