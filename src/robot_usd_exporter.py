@@ -199,6 +199,11 @@ def principal_inertia(t):
 
 # ---------------------------------------------------------------- prims
 
+def bounds(points):
+    """Lowest and highest corner of the points' axis-aligned box."""
+    return [min(p[i] for p in points) for i in range(3)], [max(p[i] for p in points) for i in range(3)]
+
+
 def write_mesh(usda, name, mesh, scale, schemas=(), extra=()):
     points = [[c * scale for c in v[:3]] for v in mesh.get("vertices") or []]
     indices = []
@@ -207,9 +212,7 @@ def write_mesh(usda, name, mesh, scale, schemas=(), extra=()):
             indices += [face[0], face[i], face[i + 1]]
     usda.begin("Mesh", name, schemas)
     if points:
-        low = [min(p[i] for p in points) for i in range(3)]
-        high = [max(p[i] for p in points) for i in range(3)]
-        usda.add("float3[] extent = [%s, %s]" % (tup(low), tup(high)))
+        usda.add("float3[] extent = [%s, %s]" % tuple(tup(corner) for corner in bounds(points)))
     usda.add("int[] faceVertexCounts = [%s]" % ", ".join(["3"] * (len(indices) // 3)))
     usda.add("int[] faceVertexIndices = [%s]" % ", ".join(str(int(i)) for i in indices))
     usda.add("point3f[] points = [%s]" % ", ".join(tup(p) for p in points))
@@ -221,9 +224,7 @@ def write_mesh(usda, name, mesh, scale, schemas=(), extra=()):
 
 def box_inertia(mass, mesh):
     """Centre and diagonal inertia of a solid box of this mass filling the mesh's bounds (mesh units)."""
-    points = mesh.get("vertices") or [[0.0, 0.0, 0.0]]
-    low = [min(p[i] for p in points) for i in range(3)]
-    high = [max(p[i] for p in points) for i in range(3)]
+    low, high = bounds(mesh.get("vertices") or [[0.0, 0.0, 0.0]])
     a, b, c = [high[i] - low[i] for i in range(3)]
     centre = [(low[i] + high[i]) / 2.0 for i in range(3)]
     return centre, [mass * (b * b + c * c) / 12.0, mass * (a * a + c * c) / 12.0, mass * (a * a + b * b) / 12.0]
