@@ -5,6 +5,10 @@ using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.Geometry;
+using Xunit;
+
+// The tests share RhinoDoc.ActiveDoc and Mono's WinForms, neither safe across threads: run them one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace RobotExporterGH.Tests
 {
