@@ -40,7 +40,7 @@ namespace RobotExporterGH.Components
             pManager.AddNumberParameter("Max Force", "MaxF", "Override maximum force/torque", GH_ParamAccess.item);
             pManager[4].Optional = true;
 
-            pManager.AddBooleanParameter("Use Limits", "Limits", "Enable joint limits (if false, limits are omitted)", GH_ParamAccess.item, true);
+            pManager.AddBooleanParameter("Use Limits", "Limits", "Enable joint limits (if false, limits are omitted)", GH_ParamAccess.item);
             pManager[5].Optional = true;
 
             pManager.AddNumberParameter("Joint Friction", "Friction", "Default passive joint friction for this joint type", GH_ParamAccess.item);
