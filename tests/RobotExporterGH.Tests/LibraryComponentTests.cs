@@ -74,11 +74,24 @@ namespace RobotExporterGH.Tests
         }
 
         [Fact]
-        public void FixedJointTypeNeverHasLimits()
+        public void PresetWithoutLimitsKeepsThemOffAndFixedNeverHasThem()
         {
             var joint = new JointTypeComponent();
             joint.ClickMenu("fixed - Rigid fixed connection");
             Assert.False(joint.Set(5, true).Solve().Out<JointTypeConfig>(0).HasLimits);
+
+            JointTypeDatabase.JointTypes["free_spin"] = new JointTypeConfig("free_spin", JointType.Revolute, 0, 0, 0, 0, 0, "degrees", "Unlimited spinner", false, 0.0, 0.0);
+            try
+            {
+                var spinner = new JointTypeComponent();
+                spinner.ClickMenu("free_spin - Unlimited spinner");
+                Assert.False(spinner.Out<JointTypeConfig>(0).HasLimits);
+                Assert.Contains("Limits: none", spinner.Out<string>(1));
+            }
+            finally
+            {
+                JointTypeDatabase.JointTypes.Remove("free_spin");
+            }
         }
 
         [Fact]
