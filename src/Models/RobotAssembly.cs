@@ -72,13 +72,13 @@ namespace RobotExporterGH.Models
         /// </summary>
         public List<RobotJoint> GetEffectiveJoints()
         {
-            var jointsByName = new List<RobotJoint>();
+            var effectiveJoints = new List<RobotJoint>();
             var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
             foreach (var joint in Joints)
             {
                 if (joint == null) continue;
-                jointsByName.Add(joint);
+                effectiveJoints.Add(joint);
                 if (!string.IsNullOrWhiteSpace(joint.Name))
                     existing.Add(joint.Name);
             }
@@ -93,11 +93,11 @@ namespace RobotExporterGH.Models
                     continue;
 
                 resolved.Name = mimic.TargetJoint;
-                jointsByName.Add(resolved);
+                effectiveJoints.Add(resolved);
                 existing.Add(resolved.Name);
             }
 
-            return jointsByName;
+            return effectiveJoints;
         }
     }
 }

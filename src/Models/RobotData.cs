@@ -390,8 +390,7 @@ namespace RobotExporterGH.Models
             VolumeMassProperties vmp = VolumeMassProperties.Compute(mesh);
             if (vmp != null)
             {
-                double volume_metersCubed = Math.Abs(vmp.Volume);
-                return volume_metersCubed;
+                return Math.Abs(vmp.Volume);
             }
             
             return 0.0;
@@ -584,12 +583,12 @@ namespace RobotExporterGH.Models
             if (string.IsNullOrWhiteSpace(name))
                 return "hiwonder_lx225";
 
-            string trimmed = name.Replace(" ", "_");
+            string key = name.Replace(" ", "_");
             string mapped;
-            if (LegacyMotorAliases.TryGetValue(trimmed, out mapped))
+            if (LegacyMotorAliases.TryGetValue(key, out mapped))
                 return mapped;
 
-            return trimmed;
+            return key;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System.Xml.Linq;
 using Rhino.Geometry;
 
 namespace RobotExporterGH.Models
