@@ -188,8 +188,8 @@ namespace RobotExporterGH.Components
             object jointsPinAsAssemblyObj = null;
             object collisionFiltersPinAsAssemblyObj = null;
             var promotedAssemblySource = false;
-            bool linksConnected = Params.Input.Count > 2 && Params.Input[2].SourceCount > 0;
-            bool jointsConnected = Params.Input.Count > 3 && Params.Input[3].SourceCount > 0;
+            bool animationConnected = Params.Input.Count > 2 && Params.Input[2].SourceCount > 0;
+            bool jointValuesConnected = Params.Input.Count > 3 && Params.Input[3].SourceCount > 0;
 
             DA.GetData(2, ref animation);
             DA.GetDataList(3, jointValuesInput);
@@ -322,16 +322,16 @@ namespace RobotExporterGH.Components
             var linksByName = new Dictionary<string, RobotLink>(StringComparer.OrdinalIgnoreCase);
             foreach (var item in linksInput)
             {
-                var linkWrapper = UnwrapRobotLink(item);
-                if (linkWrapper != null && !string.IsNullOrEmpty(linkWrapper.Name))
+                var link = UnwrapRobotLink(item);
+                if (link != null && !string.IsNullOrEmpty(link.Name))
                 {
-                    if (linksByName.ContainsKey(linkWrapper.Name))
+                    if (linksByName.ContainsKey(link.Name))
                     {
-                        _validationErrors.Add($"Duplicate link name: '{linkWrapper.Name}'");
+                        _validationErrors.Add($"Duplicate link name: '{link.Name}'");
                     }
                     else
                     {
-                        linksByName[linkWrapper.Name] = linkWrapper;
+                        linksByName[link.Name] = link;
                     }
                 }
             }
@@ -341,17 +341,17 @@ namespace RobotExporterGH.Components
             var seenJointNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var item in jointsInput)
             {
-                var jointWrapper = UnwrapRobotJoint(item);
-                if (jointWrapper != null)
+                var joint = UnwrapRobotJoint(item);
+                if (joint != null)
                 {
-                    parsedJoints.Add(jointWrapper);
-                    if (string.IsNullOrWhiteSpace(jointWrapper.Name))
+                    parsedJoints.Add(joint);
+                    if (string.IsNullOrWhiteSpace(joint.Name))
                     {
                         _validationErrors.Add("Joint is missing a name");
                     }
-                    else if (!seenJointNames.Add(jointWrapper.Name))
+                    else if (!seenJointNames.Add(joint.Name))
                     {
-                        _validationErrors.Add($"Duplicate joint name: '{jointWrapper.Name}'");
+                        _validationErrors.Add($"Duplicate joint name: '{joint.Name}'");
                     }
                 }
             }
@@ -461,16 +461,16 @@ namespace RobotExporterGH.Components
             }
 
             // Resolve isolated joint index
-            int isoJoinIdx = -1;
+            int isolatedJointIndex = -1;
             if (!string.IsNullOrWhiteSpace(isolateJoint))
             {
                 if (int.TryParse(isolateJoint, out int idx))
                 {
-                    if (idx >= 0 && idx < parsedJoints.Count) isoJoinIdx = idx;
+                    if (idx >= 0 && idx < parsedJoints.Count) isolatedJointIndex = idx;
                 }
                 else
                 {
-                    isoJoinIdx = parsedJoints.FindIndex(j => j.Name.Equals(isolateJoint, StringComparison.OrdinalIgnoreCase));
+                    isolatedJointIndex = parsedJoints.FindIndex(j => j.Name.Equals(isolateJoint, StringComparison.OrdinalIgnoreCase));
                 }
             }
 
@@ -481,9 +481,9 @@ namespace RobotExporterGH.Components
                 linkBaseTransforms[link.Name] = GetLinkTransform(link);
             }
 
-            bool useMultipliers = !linksConnected && !jointsConnected && jointValuesInput.Count == 0;
+            bool useAuthoredRestPose = !animationConnected && !jointValuesConnected && jointValuesInput.Count == 0;
 
-            // Parse joints and create animated joint objects
+            // Create animated joint objects
             for (int i = 0; i < parsedJoints.Count; i++)
             {
                 var joint = parsedJoints[i];
@@ -491,7 +491,7 @@ namespace RobotExporterGH.Components
                 jointValue = Math.Max(0.0, Math.Min(1.0, jointValue));
 
                 // Isolate override: force the isolated joint to the broadcast value
-                if (isolate && isoJoinIdx >= 0 && i == isoJoinIdx)
+                if (isolate && isolatedJointIndex >= 0 && i == isolatedJointIndex)
                 {
                     jointValue = animation;
                 }
@@ -520,7 +520,7 @@ namespace RobotExporterGH.Components
                     CurrentPose = 0.0
                 };
 
-                if (useMultipliers)
+                if (useAuthoredRestPose)
                 {
                     double restPose = GetAuthoredRestPose(joint);
                     animJoint.CurrentPose = restPose;
@@ -584,7 +584,7 @@ namespace RobotExporterGH.Components
             // Collision check
             if (checkCollisions && _animatedLinks.Count > 1)
             {
-                var parentChildPairs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                var excludedPairs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                 // Explicit collision filters
                 foreach (var filterObj in collisionFilters)
@@ -594,7 +594,7 @@ namespace RobotExporterGH.Components
                     {
                         foreach (var other in filter.Link2List)
                         {
-                            parentChildPairs.Add(FormatPair(filter.Link1, other));
+                            excludedPairs.Add(FormatPair(filter.Link1, other));
                         }
                     }
                 }
@@ -602,7 +602,7 @@ namespace RobotExporterGH.Components
                 // Parent-child joint connections
                 foreach (var joint in parsedJoints)
                 {
-                    parentChildPairs.Add(FormatPair(joint.ParentLink, joint.ChildLink));
+                    excludedPairs.Add(FormatPair(joint.ParentLink, joint.ChildLink));
                 }
 
                 var childToParentLink = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -636,7 +636,7 @@ namespace RobotExporterGH.Components
                         var linkA = collisionLinkNames[a];
                         var linkB = collisionLinkNames[b];
                         var pair = FormatPair(linkA, linkB);
-                        if (parentChildPairs.Contains(pair)) continue;
+                        if (excludedPairs.Contains(pair)) continue;
 
                         var meshA = collisionMeshesByLink[linkA];
                         var meshB = collisionMeshesByLink[linkB];
@@ -1038,7 +1038,7 @@ namespace RobotExporterGH.Components
             if (isRunnable && mimics != null)
             {
                 // Build a name set of all named joints.
-                var jointsByName = new HashSet<string>(
+                var jointNames = new HashSet<string>(
                     joints.Where(j => j != null && !string.IsNullOrWhiteSpace(j.Name))
                           .Select(j => j.Name), StringComparer.OrdinalIgnoreCase);
 
@@ -1052,7 +1052,7 @@ namespace RobotExporterGH.Components
                         mimicPass = false;
                         continue;
                     }
-                    if (!jointsByName.Contains(m.TargetJoint) || !jointsByName.Contains(m.ReferenceJoint))
+                    if (!jointNames.Contains(m.TargetJoint) || !jointNames.Contains(m.ReferenceJoint))
                     {
                         _simReadyLines.Add($"[FAIL] DJ.007 mimic '{m.Name}' references missing joint");
                         mimicPass = false;
@@ -1108,14 +1108,14 @@ namespace RobotExporterGH.Components
             // ---- RC.003: assembly name lowercase+underscores ----
             if (isRunnable)
             {
-                string nm = assembly?.Name;
-                if (!string.IsNullOrWhiteSpace(nm))
+                string assemblyName = assembly?.Name;
+                if (!string.IsNullOrWhiteSpace(assemblyName))
                 {
-                    if (System.Text.RegularExpressions.Regex.IsMatch(nm, "^[a-z0-9_]+$"))
-                        _simReadyLines.Add($"[PASS] RC.003 assembly name '{nm}' is lowercase+underscores");
+                    if (System.Text.RegularExpressions.Regex.IsMatch(assemblyName, "^[a-z0-9_]+$"))
+                        _simReadyLines.Add($"[PASS] RC.003 assembly name '{assemblyName}' is lowercase+underscores");
                     else
                         _simReadyLines.Add(
-                            $"[ADVISORY] RC.003 assembly name '{nm}' not lowercase+underscores");
+                            $"[ADVISORY] RC.003 assembly name '{assemblyName}' not lowercase+underscores");
                 }
             }
 
@@ -1300,17 +1300,17 @@ namespace RobotExporterGH.Components
             var worldAxis = parentTransform * joint.Axis;
             worldAxis.Unitize();
 
-            double jointParam = joint.CurrentPose;
+            double pose = joint.CurrentPose;
 
             Transform motionTransform;
             if (joint.JointType == JointType.Revolute)
             {
-                double angleRad = jointParam * Math.PI / 180.0;
+                double angleRad = pose * Math.PI / 180.0;
                 motionTransform = Transform.Rotation(angleRad, worldAxis, worldOrigin);
             }
             else // Prismatic
             {
-                motionTransform = Transform.Translation(worldAxis * jointParam);
+                motionTransform = Transform.Translation(worldAxis * pose);
             }
 
             return motionTransform * parentTransform;
@@ -1446,8 +1446,7 @@ namespace RobotExporterGH.Components
                 return;
             }
 
-            double restPose = GetAuthoredRestPose(joint);
-            WarnIfRestPoseNearLimit(joint, label, restPose);
+            WarnIfRestPoseNearLimit(joint, label, GetAuthoredRestPose(joint));
         }
 
         private void WarnIfRestPoseNearLimit(RobotJoint joint, string label, double rest)
@@ -1564,13 +1563,10 @@ namespace RobotExporterGH.Components
 
             // Index joint child links so static links that sit under a joint can be flagged.
             var childLinkNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            var parentLinkNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var j in jointList)
             {
                 if (!string.IsNullOrWhiteSpace(j.ChildLink))
                     childLinkNames.Add(j.ChildLink);
-                if (!string.IsNullOrWhiteSpace(j.ParentLink))
-                    parentLinkNames.Add(j.ParentLink);
             }
 
             foreach (var link in linkList)
