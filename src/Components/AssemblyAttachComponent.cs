@@ -185,8 +185,8 @@ namespace RobotExporterGH.Components
                 }
 
                 string instancePrefix = namespaceChildren ? BuildInstancePrefix(child, i) : string.Empty;
-                RobotAssembly clonedChild = namespaceChildren ? CloneAssemblyWithPrefix(child, instancePrefix) : child;
-                result.Merge(clonedChild);
+                RobotAssembly childToMerge = namespaceChildren ? CloneAssemblyWithPrefix(child, instancePrefix) : child;
+                result.Merge(childToMerge);
 
                 string resolvedChildLinkName = namespaceChildren ? instancePrefix + childLinkName : childLinkName;
                 if (!HasLinkName(result, resolvedChildLinkName))
@@ -281,13 +281,13 @@ namespace RobotExporterGH.Components
                     continue;
                 }
 
-                if (!parentToJoints.TryGetValue(joint.ParentLink, out List<RobotJoint> children))
+                if (!parentToJoints.TryGetValue(joint.ParentLink, out List<RobotJoint> childJoints))
                 {
-                    children = new List<RobotJoint>();
-                    parentToJoints[joint.ParentLink] = children;
+                    childJoints = new List<RobotJoint>();
+                    parentToJoints[joint.ParentLink] = childJoints;
                 }
 
-                children.Add(joint);
+                childJoints.Add(joint);
                 childLinks.Add(joint.ChildLink);
                 if (!string.IsNullOrWhiteSpace(joint.Name) && !jointByName.ContainsKey(joint.Name))
                 {
@@ -352,10 +352,9 @@ namespace RobotExporterGH.Components
 
             visited.Add(linkName);
 
-            Transform currentTransform = parentTransform;
             if (linkByName.TryGetValue(linkName, out RobotLink link))
             {
-                AddPreviewMesh(link, currentTransform * GetLinkTransform(link));
+                AddPreviewMesh(link, parentTransform * GetLinkTransform(link));
             }
 
             if (!parentToJoints.TryGetValue(linkName, out List<RobotJoint> jointsFromParent))
@@ -371,7 +370,7 @@ namespace RobotExporterGH.Components
                 }
 
                 double jointPoseForPreview = ResolvePreviewJointPose(joint, jointByName, mimicByTarget, resolvedPoseByJoint, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
-                Transform jointTransform = BuildJointTransform(joint, currentTransform, jointPoseForPreview) * currentTransform;
+                Transform jointTransform = BuildJointTransform(joint, parentTransform, jointPoseForPreview) * parentTransform;
                 ApplyTransforms(joint.ChildLink, jointTransform, linkByName, parentToJoints, jointByName, mimicByTarget, resolvedPoseByJoint, visited);
             }
         }

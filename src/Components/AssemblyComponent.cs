@@ -319,18 +319,17 @@ namespace RobotExporterGH.Components
             }
 
             visited.Add(linkName);
-            var current = parentTransform;
             if (linkByName.TryGetValue(linkName, out var link))
             {
-                AddPreviewMesh(link, current * GetLinkTransform(link));
+                AddPreviewMesh(link, parentTransform * GetLinkTransform(link));
             }
 
-            if (!parentToJoints.TryGetValue(linkName, out var children))
+            if (!parentToJoints.TryGetValue(linkName, out var childJoints))
             {
                 return;
             }
 
-            foreach (var joint in children)
+            foreach (var joint in childJoints)
             {
                 if (joint == null || string.IsNullOrWhiteSpace(joint.ChildLink) || !linkByName.ContainsKey(joint.ChildLink))
                 {
@@ -338,7 +337,7 @@ namespace RobotExporterGH.Components
                 }
 
                 var poseValue = ResolvePreviewJointPose(joint, jointByName, mimicByTarget, resolvedPoseByJoint, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
-                var jointTransform = BuildJointTransform(joint, current, poseValue) * current;
+                var jointTransform = BuildJointTransform(joint, parentTransform, poseValue) * parentTransform;
                 ApplyTransforms(joint.ChildLink, jointTransform, linkByName, parentToJoints, jointByName, mimicByTarget, resolvedPoseByJoint, visited);
             }
         }

@@ -186,19 +186,19 @@ namespace RobotExporterGH.Components
                 string usdExtension = extension == ".usd" || extension == ".usda" ? extension : ".usda";
 
                 // Keep export tidy:
-                // Export<Robot>/
+                // <robot>/
                 //   <robot>.usda
                 //   <robot>.json
                 //   <robot>_assets/meshes/*.obj
                 string robotExportFolder = Path.Combine(directory, rawBaseName);
                 Directory.CreateDirectory(robotExportFolder);
 
-                string effectiveUsdPath = Path.Combine(robotExportFolder, $"{rawBaseName}{usdExtension}");
+                string usdPath = Path.Combine(robotExportFolder, $"{rawBaseName}{usdExtension}");
                 string jsonPath = Path.Combine(robotExportFolder, $"{rawBaseName}.json");
 
                 string assetsRoot = Path.Combine(robotExportFolder, $"{rawBaseName}_assets");
                 string meshesDir = Path.Combine(assetsRoot, "meshes");
-                var sanitizedData = RobotExportShared.BuildExportData(assembly, robotName, simReadyProfile, physicsFps, solverPositionIterations, restitutionCap, jsonPath, assetsRoot, meshesDir, robotExportFolder);
+                var exportData = RobotExportShared.BuildExportData(assembly, robotName, simReadyProfile, physicsFps, solverPositionIterations, restitutionCap, jsonPath, assetsRoot, meshesDir, robotExportFolder);
 
                 var jsonSettings = new JsonSerializerSettings
                 {
@@ -206,10 +206,9 @@ namespace RobotExporterGH.Components
                     NullValueHandling = NullValueHandling.Ignore
                 };
 
-                string jsonOutput = JsonConvert.SerializeObject(sanitizedData, jsonSettings);
+                string jsonOutput = JsonConvert.SerializeObject(exportData, jsonSettings);
                 File.WriteAllText(jsonPath, jsonOutput, new UTF8Encoding(false));
 
-                string usdPath = effectiveUsdPath;
                 RobotExportShared.ConversionResult conversionResult = RobotExportShared.RunConversion(UsdSpec, jsonPath, usdPath, robotName);
 
                 if (!conversionResult.Success)

@@ -116,14 +116,11 @@ namespace RobotExporterGH.Components
                     Directory.CreateDirectory(outputDir);
                 string baseName = Path.GetFileNameWithoutExtension(exportPath);
 
-                string outputExt = Path.GetExtension(exportPath)?.ToLowerInvariant();
-                string urdfExt = outputExt == ".urdf" ? outputExt : ".urdf";
-
                 // Everything is bundled in a folder named after the robot file.
                 string exportFolder = Path.Combine(outputDir, baseName);
                 Directory.CreateDirectory(exportFolder);
 
-                string urdfPath = Path.Combine(exportFolder, baseName + urdfExt);
+                string urdfPath = Path.Combine(exportFolder, baseName + ".urdf");
                 string jsonPath = Path.Combine(exportFolder, baseName + ".json");
                 string assetsDir = Path.Combine(exportFolder, baseName + "_assets");
                 string meshesDir = Path.Combine(assetsDir, "meshes");

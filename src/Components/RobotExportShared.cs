@@ -84,7 +84,7 @@ namespace RobotExporterGH.Components
             var usedJointExportNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             var usedSensorExportNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-            var sanitizedData = new Dictionary<string, object>
+            var exportData = new Dictionary<string, object>
             {
                 ["robot_name"] = robotName,
                 ["robot_type"] = string.IsNullOrWhiteSpace(assembly.RobotType) ? null : assembly.RobotType,
@@ -209,15 +209,14 @@ namespace RobotExporterGH.Components
 
             Directory.CreateDirectory(meshesDir);
 
-            var linksData = BuildLinksExportData(assembly, jsonPath, assetsRoot, meshesDir);
-            sanitizedData["links"] = linksData;
-            sanitizedData["assets"] = new Dictionary<string, object>
+            exportData["links"] = BuildLinksExportData(assembly, jsonPath, assetsRoot, meshesDir);
+            exportData["assets"] = new Dictionary<string, object>
             {
                 ["root"] = ToRelativePath(robotExportFolder, assetsRoot),
                 ["mesh_format"] = "obj"
             };
 
-            return sanitizedData;
+            return exportData;
         }
 
         /// <summary>
@@ -305,9 +304,9 @@ namespace RobotExporterGH.Components
         }
 
         /// <summary>
-        /// Resolves the frozen converter (robot_usd_converter.exe) bundled with the
-        /// plugin. It bundles its own Python + pxr, so it doesn't need a separate
-        /// Python interpreter or the USD SDK to be installed. Returns null if absent.
+        /// Resolves the frozen converter (spec.FrozenExeName) bundled with the
+        /// plugin. It bundles its own Python and libraries, so it doesn't need a separate
+        /// Python interpreter to be installed. Returns null if absent.
         /// </summary>
         private static string ResolveFrozenConverterPath(ConverterSpec spec)
         {
@@ -322,7 +321,7 @@ namespace RobotExporterGH.Components
             }.FirstOrDefault(File.Exists);
         }
 
-        public static ConversionResult RunConversion(ConverterSpec spec, string jsonPath, string usdPath, string robotName)
+        public static ConversionResult RunConversion(ConverterSpec spec, string jsonPath, string outputPath, string robotName)
         {
             ConversionResult result = new ConversionResult { Success = false };
 
@@ -330,12 +329,12 @@ namespace RobotExporterGH.Components
             string arguments;
             string workingDir;
 
-            // Preferred path: the frozen converter, which bundles Python + USD itself.
+            // Preferred path: the frozen converter, which bundles its own Python and libraries.
             string frozenConverter = ResolveFrozenConverterPath(spec);
             if (frozenConverter != null)
             {
                 exePath = frozenConverter;
-                arguments = BuildConverterArguments(spec, jsonPath, usdPath, robotName);
+                arguments = BuildConverterArguments(spec, jsonPath, outputPath, robotName);
                 workingDir = Path.GetDirectoryName(frozenConverter);
             }
             else
@@ -350,28 +349,28 @@ namespace RobotExporterGH.Components
                     return result;
                 }
 
-                string usdConverterScriptPath = ResolveConverterScriptPath(spec);
-                if (string.IsNullOrWhiteSpace(usdConverterScriptPath) || !File.Exists(usdConverterScriptPath))
+                string converterScriptPath = ResolveConverterScriptPath(spec);
+                if (string.IsNullOrWhiteSpace(converterScriptPath) || !File.Exists(converterScriptPath))
                 {
                     result.Error = $"{spec.Label} converter not found (expected '{spec.FrozenExeName}' or '{spec.ScriptName}').";
                     return result;
                 }
 
-                // The converter imports robot_usd_exporter from the same directory; a
+                // The converter imports spec.RequiredSiblingLib from the same directory; a
                 // missing companion file would otherwise only surface as a Python
                 // traceback after a slow interpreter startup, so check it here.
-                string exporterModulePath = spec.RequiredSiblingLib == null ? null : Path.Combine(
-                    Path.GetDirectoryName(usdConverterScriptPath),
+                string siblingLibPath = spec.RequiredSiblingLib == null ? null : Path.Combine(
+                    Path.GetDirectoryName(converterScriptPath),
                     spec.RequiredSiblingLib);
-                if (exporterModulePath != null && !File.Exists(exporterModulePath))
+                if (siblingLibPath != null && !File.Exists(siblingLibPath))
                 {
-                    result.Error = spec.Label + " exporter library not found next to converter script: " + exporterModulePath;
+                    result.Error = spec.Label + " exporter library not found next to converter script: " + siblingLibPath;
                     return result;
                 }
 
                 exePath = pythonExecutable;
-                arguments = BuildPythonArguments(spec, usdConverterScriptPath, jsonPath, usdPath, robotName);
-                workingDir = Path.GetDirectoryName(usdConverterScriptPath);
+                arguments = BuildPythonArguments(spec, converterScriptPath, jsonPath, outputPath, robotName);
+                workingDir = Path.GetDirectoryName(converterScriptPath);
             }
 
             var startInfo = new ProcessStartInfo
@@ -448,16 +447,16 @@ namespace RobotExporterGH.Components
                 return result;
             }
 
-            if (!File.Exists(usdPath))
+            if (!File.Exists(outputPath))
             {
-                result.Error = spec.Label + " file was not created: " + usdPath;
+                result.Error = spec.Label + " file was not created: " + outputPath;
                 return result;
             }
 
-            FileInfo usdFileInfo = new FileInfo(usdPath);
-            if (usdFileInfo.Length <= 0)
+            FileInfo outputFileInfo = new FileInfo(outputPath);
+            if (outputFileInfo.Length <= 0)
             {
-                result.Error = spec.Label + " file is empty: " + usdPath;
+                result.Error = spec.Label + " file is empty: " + outputPath;
                 return result;
             }
 
@@ -470,7 +469,7 @@ namespace RobotExporterGH.Components
             string jsonPath,
             string assetsRoot,
             string meshesDir,
-            string usdPath,
+            string outputPath,
             ConversionResult conversionResult)
         {
             StringBuilder message = new StringBuilder();
@@ -479,7 +478,7 @@ namespace RobotExporterGH.Components
             message.AppendLine("JSON: " + jsonPath);
             message.AppendLine("Assets: " + assetsRoot);
             message.AppendLine("Meshes: " + meshesDir);
-            message.AppendLine(spec.Label + ": " + usdPath);
+            message.AppendLine(spec.Label + ": " + outputPath);
 
             if (!string.IsNullOrWhiteSpace(conversionResult.Error))
             {
@@ -530,20 +529,20 @@ namespace RobotExporterGH.Components
         /// <summary>
         /// Arguments for `python <script>`: the script path followed by the converter arguments.
         /// </summary>
-        private static string BuildPythonArguments(ConverterSpec spec, string converterScript, string jsonPath, string usdPath, string robotName)
+        private static string BuildPythonArguments(ConverterSpec spec, string converterScript, string jsonPath, string outputPath, string robotName)
         {
-            return QuoteArgument(converterScript) + " " + BuildConverterArguments(spec, jsonPath, usdPath, robotName);
+            return QuoteArgument(converterScript) + " " + BuildConverterArguments(spec, jsonPath, outputPath, robotName);
         }
 
         /// <summary>
         /// The converter's argument list (shared by the .exe and python paths).
         /// </summary>
-        private static string BuildConverterArguments(ConverterSpec spec, string jsonPath, string usdPath, string robotName)
+        private static string BuildConverterArguments(ConverterSpec spec, string jsonPath, string outputPath, string robotName)
         {
             var args = new List<string>
             {
                 "--input-json", QuoteArgument(jsonPath),
-                spec.OutputFlag, QuoteArgument(usdPath)
+                spec.OutputFlag, QuoteArgument(outputPath)
             };
 
             if (!string.IsNullOrWhiteSpace(robotName))
