@@ -148,8 +148,8 @@ namespace RobotExporterGH.Components
             if (DA.GetData(2, ref overrideValue)) config.Stiffness = overrideValue;
             if (DA.GetData(3, ref overrideValue)) config.Damping = overrideValue;
             if (DA.GetData(4, ref overrideValue)) config.MaxForce = overrideValue;
-            bool limits = true;
-            if (DA.GetData(5, ref limits)) config.HasLimits = limits;
+            bool useLimits = true;
+            if (DA.GetData(5, ref useLimits)) config.HasLimits = useLimits;
             if (DA.GetData(6, ref overrideValue)) config.JointFriction = Math.Max(0.0, overrideValue);
             if (DA.GetData(7, ref overrideValue)) config.ChildAngularDamping = Math.Max(0.0, overrideValue);
 

@@ -6,7 +6,7 @@ namespace RobotExporterGH.Components
 {
     /// <summary>
     /// Compatibility component for old saved files that still reference the
-    /// component GUID used by the former Joint Typed.
+    /// component GUID used by the former typed Joint component.
     /// It is intentionally hidden from the palette.
     /// </summary>
     public sealed class LegacyJointComponent : JointComponent

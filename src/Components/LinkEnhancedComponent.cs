@@ -99,7 +99,7 @@ namespace RobotExporterGH.Components
             var meshes = new List<Mesh>();
             var frames = new List<Plane>();
             var colorItems = new List<object>();
-            var rawColors = new List<Color>();
+            var inputColors = new List<Color>();
             var angularDampings = new List<double>();
             DA.GetDataList(0, names);
             DA.GetDataList(1, meshes);
@@ -108,7 +108,7 @@ namespace RobotExporterGH.Components
             DA.GetDataList(9, angularDampings);
             foreach (var item in colorItems)
             {
-                rawColors.Add(ToColorOrEmpty(item));
+                inputColors.Add(ToColorOrEmpty(item));
             }
 
             if (names.Count == 0)
@@ -170,7 +170,7 @@ namespace RobotExporterGH.Components
                 string linkName = ResolveName(names, i, itemCount);
                 var visualSourceMesh = GetBroadcast(meshes, i);
                 var linkFrame = GetBroadcast(frames, i);
-                var itemColor = GetBroadcast(rawColors, i);
+                var itemColor = GetBroadcast(inputColors, i);
                 double itemAngularDamping = GetBroadcast(angularDampings, i, 0.0);
                 bool shouldUseFrame = linkFrame.IsValid && useLinkFrame;
 
@@ -245,7 +245,7 @@ namespace RobotExporterGH.Components
 
                 // Center of mass and inertia from the collision mesh.
                 RobotLink.CalculateMeshInertia(collisionSourceMesh, mass,
-                    out double _ixx, out var meshCOM, out var meshInertiaFull);
+                    out _, out var meshCOM, out var meshInertiaFull);
 
                 // Create robot link.
                 var link = new RobotLink(linkName)

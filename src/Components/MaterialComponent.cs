@@ -189,7 +189,7 @@ public class MaterialComponent : GH_Component
             material.DynamicFriction = customValue;
         }
 
-        // New explicit per-coefficient overrides — take precedence over the legacy single value.
+        // Explicit per-coefficient overrides — take precedence over the legacy single value.
         if (DA.GetData(3, ref customValue))
         {
             material.StaticFriction = customValue;

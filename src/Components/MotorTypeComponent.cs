@@ -76,9 +76,9 @@ namespace RobotExporterGH.Components
 
         private void OnSelectType(object sender, EventArgs e)
         {
-            if (sender is ToolStripMenuItem item && item.Tag is string motorType)
+            if (sender is ToolStripMenuItem item && item.Tag is string presetName)
             {
-                _selectedType = motorType;
+                _selectedType = presetName;
                 ExpireSolution(true);
             }
         }
@@ -109,12 +109,12 @@ namespace RobotExporterGH.Components
             }
 
             // Apply input overrides (only if provided).
-            double optD = 0;
-            if (DA.GetData(0, ref optD)) motor.MaxForce = optD;
-            if (DA.GetData(1, ref optD)) motor.Stiffness = optD;
-            if (DA.GetData(2, ref optD)) motor.Damping = optD;
-            if (DA.GetData(3, ref optD)) motor.MaxVelocity = optD;
-            if (DA.GetData(4, ref optD)) motor.JointFriction = optD;
+            double overrideValue = 0;
+            if (DA.GetData(0, ref overrideValue)) motor.MaxForce = overrideValue;
+            if (DA.GetData(1, ref overrideValue)) motor.Stiffness = overrideValue;
+            if (DA.GetData(2, ref overrideValue)) motor.Damping = overrideValue;
+            if (DA.GetData(3, ref overrideValue)) motor.MaxVelocity = overrideValue;
+            if (DA.GetData(4, ref overrideValue)) motor.JointFriction = overrideValue;
 
             // Build info string
             string info = $"Drive Preset: {motor.Name}\n";

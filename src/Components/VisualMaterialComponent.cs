@@ -139,7 +139,7 @@ namespace RobotExporterGH.Components
 
             if (!ColorPresets.TryGetValue(_selectedPreset, out var preset))
             {
-                preset = new[] { 0.5, 0.5, 0.5 };
+                preset = ColorPresets["gray"];
                 _selectedPreset = "gray";
             }
 
