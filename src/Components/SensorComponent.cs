@@ -48,6 +48,7 @@ namespace RobotExporterGH.Components
             _previewBox = BoundingBox.Empty;
             _previewMesh = null;
             _previewHasConfig = false;
+            _previewAspect = 0.75;
 
             string name = null;
             object sensorTypeObj = null;
@@ -82,6 +83,13 @@ namespace RobotExporterGH.Components
             // Record the preview frame immediately so the user sees feedback
             // even if sensor-type validation below fails.
             _previewFrame = frame;
+            _previewAxisLength = 0.25; // meters - length of direction indicators
+
+            // Viewport bounds: cover the longest direction indicator plus the
+            // sensor marker geometry, padded a little so nothing is clipped.
+            double boundRadius = _previewAxisLength * 1.5;
+            Vector3d boundPad = new Vector3d(boundRadius, boundRadius, boundRadius);
+            _previewBox = new BoundingBox(frame.Origin - boundPad, frame.Origin + boundPad);
 
             // Validate sensor type
             SensorTypeConfig typeConfig = UnwrapSensorTypeConfig(sensorTypeObj);
@@ -99,14 +107,6 @@ namespace RobotExporterGH.Components
             {
                 _previewAspect = (double)typeConfig.ResolutionHeight / typeConfig.ResolutionWidth;
             }
-            _previewAxisLength = 0.25; // meters - length of direction indicators
-
-            // Viewport bounds: cover the longest direction indicator plus the
-            // sensor marker geometry, padded a little so nothing is clipped.
-            double boundRadius = _previewAxisLength * 1.5;
-            Vector3d boundPad = new Vector3d(boundRadius, boundRadius, boundRadius);
-            _previewBox = new BoundingBox(frame.Origin - boundPad, frame.Origin + boundPad);
-
             _previewMesh = CreateSensorPreviewMesh(typeConfig.SensorType, frame);
             if (_previewMesh != null && _previewMesh.IsValid)
             {

@@ -237,17 +237,18 @@ namespace RobotExporterGH.Components
                 }
             }
 
+            DA.GetDataList(0, linksPinInput);
+            DA.GetDataList(1, jointsPinInput);
+            DA.GetDataList(7, collisionFiltersPinInput);
+
             // List fallback:
             // Some upstream list merges can place the assembly inside Links/Joints lists as GH_ObjectWrapper.
             if (assembly == null)
             {
-                DA.GetDataList(0, linksPinInput);
-                DA.GetDataList(1, jointsPinInput);
-                DA.GetDataList(7, collisionFiltersPinInput);
-
                 assembly = TryFindAssemblyInList(linksPinInput);
                 if (assembly != null)
                 {
+                    promotedAssemblySource = true;
                     _validationWarnings.Add("Detected Assembly object on Links input; using it as full validation source.");
                 }
                 if (assembly == null)
@@ -255,6 +256,7 @@ namespace RobotExporterGH.Components
                     assembly = TryFindAssemblyInList(jointsPinInput);
                     if (assembly != null)
                     {
+                        promotedAssemblySource = true;
                         _validationWarnings.Add("Detected Assembly object on Joints input; using it as full validation source.");
                     }
                 }
@@ -263,6 +265,7 @@ namespace RobotExporterGH.Components
                     assembly = TryFindAssemblyInList(collisionFiltersPinInput);
                     if (assembly != null)
                     {
+                        promotedAssemblySource = true;
                         _validationWarnings.Add("Detected Assembly object on Collision Filters input; using it as full validation source.");
                     }
                 }

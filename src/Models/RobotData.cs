@@ -576,14 +576,14 @@ namespace RobotExporterGH.Models
         /// <summary>
         /// Canonicalise user/legacy motor names to the real-model catalogue.
         /// Empty names and the aliases position, servo and position_servo
-        /// map to Hiwonder LX-225; spaces become underscores.
+        /// map to Hiwonder LX-225; the name is trimmed and inner spaces become underscores.
         /// </summary>
         public static string NormalizeMotorName(string name)
         {
             if (string.IsNullOrWhiteSpace(name))
                 return "hiwonder_lx225";
 
-            string key = name.Replace(" ", "_");
+            string key = name.Trim().Replace(" ", "_");
             string mapped;
             if (LegacyMotorAliases.TryGetValue(key, out mapped))
                 return mapped;

@@ -113,6 +113,11 @@ namespace RobotExporterGH.Tests
             legacy.Solve();
             Assert.Equal(("hiwonder_lx225", "hiwonder_lx225"), (legacy.Message, legacy.Out<MotorConfig>(0).Name));
             Assert.Empty(legacy.Errors());
+
+            legacyFile.SetString("SelectedMotorType", " dynamixel xl430 ");
+            var spaced = new MotorTypeComponent();
+            spaced.Read(legacyFile);
+            Assert.Equal("dynamixel_xl430", spaced.Solve().Message);
         }
 
         [Fact]

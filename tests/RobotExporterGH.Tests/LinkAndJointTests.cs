@@ -237,6 +237,17 @@ namespace RobotExporterGH.Tests
             Assert.Equal(-0.25 * Math.Sqrt(0.5), arc.StartPoint.Y, 6);
             Assert.Contains("scan 0", lidar.Texts);
 
+            // A camera config without resolution frames at the default aspect, not the lidar's.
+            sensor.Params.Input[1].Sources.Clear();
+            sensor.Set(1, new SensorTypeConfig("custom", SensorType.CameraRgb, 30, 60, 100, 0, 0)).Solve();
+            Assert.Equal(0.25 * Math.Tan(Math.PI / 6) * 0.75, sensor.Preview().Lines.Max(l => l.To.Y), 6);
+
+            // A type that is not a config still draws its view arrow inside the clipping box.
+            sensor.Set(1, "camera").Solve();
+            Assert.Single(sensor.Errors());
+            Assert.Equal(new Line(new Point3d(0, 0, 0.5), new Point3d(0, 0, 0.75)), sensor.Preview().Lines.Single());
+            Assert.Equal(new Point3d(0.375, 0.375, 0.875), sensor.ClippingBox.Max);
+
             sensor.Set(0, "").Solve();
             Assert.Empty(sensor.Out(0));
             Assert.Equal(new[] { "Sensor name required" }, sensor.Errors());

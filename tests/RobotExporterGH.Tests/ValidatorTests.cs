@@ -41,6 +41,13 @@ namespace RobotExporterGH.Tests
             Host.Near(new Point3d(0, 0, 0.05), meshes[0].GetBoundingBox(true).Center);
             Host.Near(new Point3d(0.2, 0, 0.1), meshes[1].GetBoundingBox(true).Center);
             Assert.Equal(meshes, validator.Preview().ShadedMeshes);
+
+            // Links wired beside the Assembly input are ignored with a warning; an assembly found in the Links list is used without it.
+            const string ignored = "Assembly input is connected; Links/Joints/Collision Filters pin inputs are ignored.";
+            Assert.Contains(ignored, validator.Wire(0, arm.Link).Solve().Out(6).Cast<string>());
+            var merged = new ValidatorComponent().Wire(0, arm.Link).Wire(0, arm.Assembly).Solve();
+            Assert.Contains("Detected Assembly object on Links input; using it as full validation source.", merged.Out(6).Cast<string>());
+            Assert.DoesNotContain(ignored, merged.Out(6).Cast<string>());
         }
 
         [Fact]
